@@ -352,6 +352,7 @@ namespace BrideNix
             listener_thread.Start();
             // The watcher is set up last, once iracingPath is final.
             handlePaintingMode();
+            handleINIChanges();
         }
 
         /// <summary>
@@ -446,8 +447,6 @@ namespace BrideNix
             
             try {
                 Exception e = (Exception)args.ExceptionObject;                
-            }
-            catch (Exception e) {
                 showOutput(e.ToString());
                 FileStream fs = new FileStream(appdata + "error.txt", FileMode.OpenOrCreate, FileAccess.ReadWrite);
                 StreamWriter m_WriterStream = new StreamWriter(fs);
@@ -462,6 +461,7 @@ namespace BrideNix
                 debug_log.Close();
                 fs2.Close();
             }
+            catch (Exception) { }
         }
 
         /// <summary>
@@ -579,13 +579,13 @@ namespace BrideNix
                         i++;
                     }
                     // Folders are removed only when the server returned at least one collection,
-                    // so an empty or failed list leaves local rosters alone. Matching uses full
-                    // paths in the same form Directory.GetDirectories returns.
+                    // so an empty or failed list leaves local rosters alone. Both sides are matched
+                    // as full paths, since Directory.GetDirectories may give another form.
                     foreach (string d in directories)
                     {
                         if (File.Exists(d + "\\bridenix.txt"))
                         {
-                            if (!loaded.Contains(d))
+                            if (!loaded.Any(l => l != null && Path.GetFullPath(l) == Path.GetFullPath(d)))
                             {                             
                                     try
                                     {
@@ -653,6 +653,20 @@ namespace BrideNix
             watcher.Renamed += new RenamedEventHandler(paintingModeChangedR);
             // Begin watching.
             watcher.EnableRaisingEvents = true;
+        }
+
+        /// <summary>
+        /// Watches the sim's .ini files in Documents\<datadir>\, so a changed setting outside a
+        /// session syncs the collections again through iRacingINIChanged.
+        /// </summary>
+        public void handleINIChanges() {
+            iracing_watcher = new FileSystemWatcher();
+            iracing_watcher.Path = Path.GetFullPath(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\" + datadir + "\\");
+            iracing_watcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.LastWrite;
+            iracing_watcher.Filter = "*.ini";
+            iracing_watcher.Changed += new FileSystemEventHandler(iRacingINIChanged);
+            iracing_watcher.Created += new FileSystemEventHandler(iRacingINIChanged);
+            iracing_watcher.EnableRaisingEvents = true;
         }
 
         private void paintingModeChangedR(System.Object source, FileSystemEventArgs e)
@@ -1437,7 +1451,7 @@ namespace BrideNix
                                         // source whatever pixel format the PNG had. The using
                                         // blocks release the lock GDI+ holds on pb.png, so it can
                                         // be deleted below.
-                                        using (Bitmap originalImage = new Bitmap(temp_path + "pb.png"))
+                                        using (Bitmap originalImage = new Bitmap(Path.GetFullPath(temp_path + "pb.png")))
                                         {
                                             using (Bitmap originalBmp = new Bitmap(originalImage))
                                             {
@@ -1498,7 +1512,7 @@ namespace BrideNix
                                             File.WriteAllBytes(temp_path + "spec.png", x2);
 
                                             TGA tga;
-                                            using (Bitmap originalImage = new Bitmap(temp_path + "spec.png"))
+                                            using (Bitmap originalImage = new Bitmap(Path.GetFullPath(temp_path + "spec.png")))
                                             {
                                                 using (Bitmap originalBmp = new Bitmap(originalImage))
                                                 {
@@ -1647,6 +1661,7 @@ namespace BrideNix
                                     // roster name. Example: "Club Roster - 1234" gives "1234".
                                     int idx = rosterName.LastIndexOf("- ");
                                     rosterID = rosterName.Substring(idx + 2);
+                                    getHostedCollection();
 
                             } else
                             {
@@ -2686,7 +2701,7 @@ namespace BrideNix
 
         /// <summary>
         /// True when path resolves to folder itself or to something under it. The trailing
-        /// backslash added to root keeps a sibling such as "paint2" from matching "paint".
+        /// directory separator added to root keeps a sibling such as "paint2" from matching "paint".
         /// GetFullPath resolves ".." first, so "paint\..\x" counts as outside. A path that cannot
         /// be resolved throws and counts as outside.
         /// </summary>
@@ -2695,12 +2710,12 @@ namespace BrideNix
             try
             {
                 string root = Path.GetFullPath(folder);
-                if (!root.EndsWith("\\"))
+                if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 {
-                    root += "\\";
+                    root += Path.DirectorySeparatorChar;
                 }
                 string full = Path.GetFullPath(path);
-                return full.StartsWith(root, StringComparison.OrdinalIgnoreCase) || (full + "\\").Equals(root, StringComparison.OrdinalIgnoreCase);
+                return full.StartsWith(root, StringComparison.OrdinalIgnoreCase) || (full + Path.DirectorySeparatorChar).Equals(root, StringComparison.OrdinalIgnoreCase);
             }
             catch (Exception)
             {
