@@ -164,6 +164,29 @@ namespace DownloaderTests
             }
         }
 
+        /// <summary>A server of the test's own on port that gives every request the same reply.</summary>
+        public static System.Net.HttpListener Answer(int port, string reply)
+        {
+            System.Net.HttpListener server = new System.Net.HttpListener();
+            server.Prefixes.Add("http://localhost:" + port + "/");
+            server.Start();
+            new Thread(() =>
+            {
+                while (server.IsListening)
+                {
+                    try
+                    {
+                        System.Net.HttpListenerResponse response = server.GetContext().Response;
+                        byte[] body = Encoding.UTF8.GetBytes(reply);
+                        response.OutputStream.Write(body, 0, body.Length);
+                        response.Close();
+                    }
+                    catch (Exception) { }
+                }
+            }) { IsBackground = true }.Start();
+            return server;
+        }
+
         public void Dispose()
         {
             if (App != null && !App.HasExited)
