@@ -17,7 +17,7 @@ namespace DownloaderTests
 {
     public sealed class Sandbox : IDisposable
     {
-        public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
+        public static readonly string Bin = Path.GetDirectoryName(typeof(Sandbox).Assembly.Location);
         public static readonly string Repo = Path.GetFullPath(Path.Combine(Bin, "../../../../.."));
         public readonly string Root = Path.Combine(Path.GetTempPath(), "bnx-" + Guid.NewGuid().ToString("N"));
         public string Home { get { return Path.Combine(Root, "home"); } }
@@ -84,11 +84,24 @@ namespace DownloaderTests
 
         public void Start(params string[] args)
         {
-            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, "DownloaderTests.exe") + "\" " + string.Join(" ", args))
+            // A crashed run's crash reporter may hold the listener's port for a while.
+            WaitFor(() =>
+            {
+                try { System.Net.Sockets.TcpListener port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 34034); port.Start(); port.Stop(); return true; }
+                catch (System.Net.Sockets.SocketException) { return false; }
+            }, "port 34034 to be free", 120);
+            App = Launch("mono", Path.Combine(Bin, "DownloaderTests.exe"), args);
+        }
+
+        /// <summary>Runs a program under Mono as the start command does, in this home.</summary>
+        public Process Launch(string runtime, string exe, params string[] args)
+        {
+            ProcessStartInfo info = new ProcessStartInfo(runtime, "\"" + exe + "\" " + string.Join(" ", args))
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
+                RedirectStandardError = true,
                 WorkingDirectory = Root,
             };
             info.EnvironmentVariables["HOME"] = Home;
@@ -98,7 +111,19 @@ namespace DownloaderTests
             info.EnvironmentVariables["CONFIGCAT_FLAGS_FILE"] = Flags;
             info.EnvironmentVariables["EXPLORER_LOG"] = Path.Combine(Root, "explorer.log");
             info.EnvironmentVariables["PATH"] = Path.Combine(Repo, "stubs", "explorer") + ":" + info.EnvironmentVariables["PATH"];
-            App = Process.Start(info);
+            Process process = Process.Start(info);
+            process.ErrorDataReceived += (sender, e) => { };
+            process.BeginErrorReadLine();
+            return process;
+        }
+
+        public void Stop()
+        {
+            if (App != null && !App.HasExited)
+            {
+                App.Kill();
+                App.WaitForExit();
+            }
         }
 
         public string Do(string command)
@@ -187,13 +212,14 @@ namespace DownloaderTests
             return server;
         }
 
+        public void WaitListening()
+        {
+            WaitFor(() => { try { Call(""); return true; } catch (Exception) { return false; } }, "the local listener");
+        }
+
         public void Dispose()
         {
-            if (App != null && !App.HasExited)
-            {
-                App.Kill();
-                App.WaitForExit();
-            }
+            Stop();
             if (service != null)
             {
                 service.Stop();
