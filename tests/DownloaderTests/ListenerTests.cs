@@ -103,7 +103,7 @@ namespace DownloaderTests
                 string removed = box.Put("/home/iRacing/paint/other/car_123.tga", "x");
                 string removedSpec = box.Put("/home/iRacing/paint/other/car_spec_123.mip", "x");
                 box.Start();
-                WaitFor(() => File.ReadAllBytes(helmet).SequenceEqual(Bytes(100, 2)), "the synced helmet");
+                WaitFor(() => File.Exists(helmet) && File.ReadAllBytes(helmet).SequenceEqual(Bytes(100, 2)), "the synced helmet");
                 Assert.Equal(Bytes(100, 9), File.ReadAllBytes(car));
                 Assert.False(File.Exists(removed));
                 Assert.False(File.Exists(removedSpec));

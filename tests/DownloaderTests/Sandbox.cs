@@ -33,6 +33,12 @@ namespace DownloaderTests
 
         public Sandbox(bool serve = true)
         {
+            // A crashed run's crash reporter may hold the listener's port for a while.
+            WaitFor(() =>
+            {
+                try { System.Net.Sockets.TcpListener port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 34034); port.Start(); port.Stop(); return true; }
+                catch (System.Net.Sockets.SocketException) { return false; }
+            }, "port 34034 to be free", 120);
             Directory.CreateDirectory(RunKey);
             Directory.CreateDirectory(Data);
             File.Copy(Path.Combine(Repo, "stubs", "flags.txt"), Flags);
@@ -84,12 +90,6 @@ namespace DownloaderTests
 
         public void Start(params string[] args)
         {
-            // A crashed run's crash reporter may hold the listener's port for a while.
-            WaitFor(() =>
-            {
-                try { System.Net.Sockets.TcpListener port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 34034); port.Start(); port.Stop(); return true; }
-                catch (System.Net.Sockets.SocketException) { return false; }
-            }, "port 34034 to be free", 120);
             App = Launch("mono", Path.Combine(Bin, "DownloaderTests.exe"), args);
         }
 
