@@ -16,6 +16,7 @@ namespace WebService
         private static readonly string[] Types = { "car_num", "car_decal", "car_spec", "car", "helmet", "suit" };
         private readonly HttpListener listener = new HttpListener();
         private readonly string data;
+        private string address;
 
         public PaintService(string dataFolder)
         {
@@ -32,7 +33,8 @@ namespace WebService
 
         public void Start(int port)
         {
-            listener.Prefixes.Add("http://localhost:" + port + "/");
+            address = "http://localhost:" + port;
+            listener.Prefixes.Add(address + "/");
             listener.Start();
             new Thread(() =>
             {
@@ -207,7 +209,7 @@ namespace WebService
                     Directory = Path.GetDirectoryName(file).Substring(root.Length).TrimStart('/', '\\').Replace('\\', '/'),
                     Id = kind == ".removed" ? 0 : all.IndexOf(relative) + 1,
                     Size = new FileInfo(file).Length,
-                    Url = "http://localhost:" + listener.Prefixes.First().Split(':')[2].TrimEnd('/') + "/file/" + Uri.EscapeDataString(relative.Replace('\\', '/')).Replace("%2F", "/"),
+                    Url = address + "/file/" + Uri.EscapeDataString(relative.Replace('\\', '/')).Replace("%2F", "/"),
                 };
             }
         }
