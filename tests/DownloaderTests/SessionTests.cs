@@ -149,9 +149,11 @@ namespace DownloaderTests
         {
             using (Sandbox box = new Sandbox())
             {
-                box.Config("Keep my paints synced from website=True", "User ID=123");
+                // The sweep keeps any path holding the user ID, the temporary folder's name included,
+                // so the ID is one that this name is most unlikely to hold.
+                box.Config("Keep my paints synced from website=True", "User ID=7654321");
                 string other = box.Put("/home/iRacing/paint/mx5/car_999.tga", "x");
-                string own = box.Put("/home/iRacing/paint/mx5/car_123.tga", "x");
+                string own = box.Put("/home/iRacing/paint/mx5/car_7654321.tga", "x");
                 box.Start();
                 WaitFor(() => !File.Exists(other), "the sweep");
                 Assert.True(File.Exists(own));
