@@ -2357,6 +2357,10 @@ namespace BrideNix
                                         // car_spec_123_spec.mip.
                                         dest = iracingPath + element.Element("directory").Value + "\\" + element.Element("type").Value + "_" + element.Element("userid").Value + ext + "_spec.mip";
                                     }
+                                    if (!Directory.Exists(iracingPath + element.Element("directory").Value))
+                                    {
+                                        Directory.CreateDirectory(iracingPath + element.Element("directory").Value);
+                                    }
                                     if (File.Exists(dest))
                                     {
                                         showOutput("Scheme Exists: " + dest);

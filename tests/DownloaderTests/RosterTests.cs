@@ -53,7 +53,6 @@ namespace DownloaderTests
             {
                 box.Put("collections/77/name.txt", "Club Roster - 77");
                 box.Put("collections/77/roster.json", "old");
-                box.Put("paints/123/mx5/car.tga", Bytes(100, 6));
                 box.Put("collections/77/cars/900/name.txt", "AI Bob");
                 box.Put("collections/77/cars/900/mx5/car.tga", Bytes(100, 1));
                 box.Put("collections/77/cars/900/mx5/car_spec.mip", Bytes(50, 2));
