@@ -2594,7 +2594,7 @@ namespace BrideNix
                             // request URL as ?id=.
                             client.QueryString.Add("id", paint.Id);
                             client.DownloadProgressChanged += new DownloadProgressChangedEventHandler(client_DownloadProgressChanged);
-                            client.DownloadFileCompleted += new AsyncCompletedEventHandler(client_DownloadFileCompleted);
+                            client.DownloadFileCompleted += (s, args) => { lock (schemes) client_DownloadFileCompleted(s, args); };
                             if (paint.FileType == "car_spec")
                             {
                                 // Temp names depend on type. Spec maps are stored as they arrive
