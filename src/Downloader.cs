@@ -215,7 +215,7 @@ namespace BrideNix
             if (File.Exists("datadir.txt"))
             {
                 showOutput("Datadir exists");
-                string text = new StreamReader("datadir.txt").ReadLine();
+                string text = File.ReadLines("datadir.txt").FirstOrDefault();
                 text = text.Trim();
                 if (Directory.Exists(iracingPath + text))
                 {
@@ -521,6 +521,8 @@ namespace BrideNix
                 {
      
                     response = webClient.DownloadString(collectionsUrl + "?user="+userID.ToString());
+                    // A reply that is not XML counts as a failed fetch.
+                    XDocument.Parse(response);
                     passed = true;
                 }
             }
@@ -1071,6 +1073,7 @@ namespace BrideNix
                 option.Add(name);
                 option.Add(value);
                 settings.Add(option);
+                option_syncuser_found = true;
             }
             config.Save(appdata + "config.xml");
             if (btnSave.Visible)
@@ -1107,14 +1110,15 @@ namespace BrideNix
 
         /// <summary>
         /// GetContext blocks until a request arrives. Each request is handled on the thread pool,
-        /// so a long upload does not hold up the next call.
+        /// so a long upload does not hold up the next call. A request that throws is logged and
+        /// its connection dropped there.
         /// </summary>
         public void clientListener() {
             while (true)
             {
                 try {
                     HttpListenerContext ctx = listener.GetContext();
-                    ThreadPool.QueueUserWorkItem((_) => processRequest(ctx));
+                    ThreadPool.QueueUserWorkItem((_) => { try { processRequest(ctx); } catch (Exception e) { showOutput(e.ToString()); ctx.Response.Abort(); } });
                     
                 } catch(Exception e) {
                     showOutput(e.ToString());
@@ -1267,7 +1271,7 @@ namespace BrideNix
             // reply, and no file or network work is done.
             if (originsAllowed.Contains(origin))
             {
-                if (filename != "")
+                if (filename.Contains("?"))
                 {
                     // Removes the first '?'. Example: "?cmd=updatescheme&cid=42&num=true" becomes
                     // "cmd=updatescheme&cid=42&num=true". Commands are then matched with Contains
@@ -1485,7 +1489,7 @@ namespace BrideNix
                                             _item2.FileType = "car_num";
                                         }
                                         _item2.Downloaded = true;
-                                        schemes.Add(_item2);
+                                        lock (schemes) schemes.Add(_item2);
                                     }
                                     catch (Exception e)
                                     {
@@ -1540,7 +1544,7 @@ namespace BrideNix
                                             _spec.Builder = true;
                                             _spec.FileType = "car_spec";
                                             _spec.Downloaded = true;
-                                            schemes.Add(_spec);
+                                            lock (schemes) schemes.Add(_spec);
                                             PaintScheme _spec2 = new PaintScheme();
                                             _item2.Downloaded = true;
                                             _spec2.FileLocation = iracingPath + userCarDir + "\\car_spec_" + userID.ToString() + car_num + ".mip";
@@ -1551,7 +1555,7 @@ namespace BrideNix
                                             _spec2.Builder = true;
                                             _spec2.FileType = "car_spec";
                                             _spec2.Downloaded = true;
-                                            schemes.Add(_spec2);
+                                            lock (schemes) schemes.Add(_spec2);
                                         }
                                         catch (Exception e)
                                         {
@@ -1658,9 +1662,10 @@ namespace BrideNix
                             {   
                                     rosterName = YamlParser.Parse(sessionInfo, "WeekendInfo:AIRosterName:").Replace("\"", "");
                                     // The roster ID is whatever follows the last "- " in the
-                                    // roster name. Example: "Club Roster - 1234" gives "1234".
+                                    // roster name, and empty without one. Example: "Club
+                                    // Roster - 1234" gives "1234".
                                     int idx = rosterName.LastIndexOf("- ");
-                                    rosterID = rosterName.Substring(idx + 2);
+                                    rosterID = idx < 0 ? "" : rosterName.Substring(idx + 2);
                                     getHostedCollection();
 
                             } else
@@ -1822,6 +1827,7 @@ namespace BrideNix
                 showOutput("Server timeout...");
                 passed = false;
                 updating = false;
+                downloadingUserFiles = false;
             }
             // Marked loaded after one attempt, whatever the outcome, which ends the
             // processUserFiles loop.
@@ -1952,7 +1958,7 @@ namespace BrideNix
                                 scheme.teamid = Convert.ToInt32(element.Element("teamid").Value);
                                 scheme.FileLocation = dest;
                                 scheme.numAttempts = 0;
-                                schemes.Add(scheme);
+                                lock (schemes) schemes.Add(scheme);
                             }
                         }
                     }
@@ -2274,7 +2280,7 @@ namespace BrideNix
                                     scheme.caridx = _driver.Id;
                                     scheme.teamid = Convert.ToInt32(element.Element("teamid").Value);
                                     scheme.FileLocation = dest;
-                                    schemes.Add(scheme);
+                                    lock (schemes) schemes.Add(scheme);
                                 }
                                 else
                                 {
@@ -2294,7 +2300,7 @@ namespace BrideNix
                                         scheme.caridx = userCarIdx;
                                         scheme.teamid = Convert.ToInt32(element.Element("teamid").Value);
                                         scheme.FileLocation = dest;
-                                        schemes.Add(scheme);
+                                        lock (schemes) schemes.Add(scheme);
                                     }
                                 }
                             }
@@ -2307,6 +2313,7 @@ namespace BrideNix
             if (rosterName != "" && !rosterLoaded && numAI > 0)
             {
                     showOutput("Getting Collection");
+                passed = false;
                 try
                 {
                     ServicePointManager.Expect100Continue = true;
@@ -2423,7 +2430,7 @@ namespace BrideNix
                                                             scheme_spec.FileLocationAI = rostersPath + rosterName + "\\" + scheme.FileType + "_" + scheme.Id + ext + "_spec.mip";
                                                         }
                                                         scheme_spec.FileType = "car_spec";
-                                                        schemes.Add(scheme_spec);
+                                                        lock (schemes) schemes.Add(scheme_spec);
                                                     }
                                                 }catch
                                                 {
@@ -2448,10 +2455,10 @@ namespace BrideNix
                                     // "<ext>_spec_file" entry above.
                                     if ((element.Element("type").Value == "car_spec" || element.Element("type").Value == "car_num_spec") && liveryCar.CustomExt == "")
                                     {
-                                        schemes.Add(scheme);
+                                        lock (schemes) schemes.Add(scheme);
                                     }
                                     else if (element.Element("type").Value != "car_spec" && element.Element("type").Value != "car_num_spec") {
-                                        schemes.Add(scheme);
+                                        lock (schemes) schemes.Add(scheme);
                                     }
                                         
                                 }
@@ -2526,7 +2533,8 @@ namespace BrideNix
         /// <summary>
         /// Session cleanup. Logs both lists and deletes the files of downloaded schemes when auto
         /// delete is on. It then always empties both lists, so the next session starts from
-        /// scratch.
+        /// scratch, and clears the downloading flag, which the completions of downloads still
+        /// running no longer clear once they find no scheme.
         /// </summary>
         private void deleteFiles()
         {
@@ -2540,6 +2548,7 @@ namespace BrideNix
             }
             showOutput(Environment.NewLine + "Schemes");
             showOutput("ID|TP ID|Downloaded|caridx|Team ID|Directory");
+            lock (schemes)
             foreach (PaintScheme _s in schemes)
             {
                 showOutput(_s.iRacingID + "|" + _s.Id + "|" + _s.Downloaded.ToString() + "|" + _s.caridx + "|" + _s.teamid + "|" + _s.CarDirectory);
@@ -2562,7 +2571,8 @@ namespace BrideNix
             }
             drivers.Clear();
             refreshDriverGrid();
-            schemes.Clear();
+            lock (schemes) schemes.Clear();
+            downloading = false;
             refreshSchemeGrid();
 
         }
@@ -3383,7 +3393,7 @@ namespace BrideNix
             lastUpdate = -1;
             drivers.Clear();
             refreshDriverGrid();
-            schemes.Clear();
+            lock (schemes) schemes.Clear();
             refreshSchemeGrid();
             rosterLoaded = false;
             numAI = 0;

@@ -70,6 +70,9 @@ namespace DownloaderTests
                         return "ok";
                     case "dialogs":
                         return string.Join(" | ", Application.OpenForms.Cast<Form>().Where(f => f != main).Select(f => f.Text + ": " + string.Join(" ", f.GetType().GetFields(All).Where(x => x.FieldType == typeof(string)).Select(x => x.GetValue(f)))));
+                    case "throw":
+                        new Thread(() => { throw new ArgumentOutOfRangeException(arg); }).Start();
+                        return "ok";
                     case "dismiss":
                         foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != main).ToList())
                         {

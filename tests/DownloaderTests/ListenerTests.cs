@@ -54,6 +54,7 @@ namespace DownloaderTests
                 box.WaitListening();
                 Assert.Equal("{\"status\":\"0\",\"msg\":\"Orgin: http://evil.example not allowed.\"}", Call("?cmd=updatescheme&cid=42", "http://evil.example", Upload()));
                 Assert.Equal("{\"status\":\"1\",\"msg\":\"\",\"cmd\":\"cmd=updatescheme&cid=42\",\"iracing\":\"False\",\"ui\":\"False\"}", Call("?cmd=updatescheme&cid=42", body: Upload()));
+                Assert.StartsWith("{\"status\":\"1\",\"msg\":\"\",\"cmd\":\"x\"", Call("x"));
                 Assert.Empty(Directory.GetFiles(box.Paint, "*", SearchOption.AllDirectories));
             }
         }
@@ -84,6 +85,7 @@ namespace DownloaderTests
                 Assert.StartsWith("{\"status\":\"0\",\"msg\":\"Error getting builder scheme directory.\"", Call("?cmd=updatescheme&cid=44", body: Upload()));
                 Assert.False(Directory.Exists(Path.Combine(box.Home, "x")));
 
+                try { Call("?cmd=updatescheme&cid=42", body: new StringContent("x")); } catch (Exception) { }
                 Call("?cmd=updatescheme&cid=45", body: Upload());
                 Assert.Equal(Pixels, Decode(Path.Combine(box.Paint, "helmet_123.tga")));
             }

@@ -189,8 +189,8 @@ namespace DownloaderTests
             }
         }
 
-        /// <summary>A server of the test's own on port that gives every request the same reply.</summary>
-        public static System.Net.HttpListener Answer(int port, string reply)
+        /// <summary>A server of the test's own on port that gives every request the same reply, after delay ms.</summary>
+        public static System.Net.HttpListener Answer(int port, string reply, int delay = 0)
         {
             System.Net.HttpListener server = new System.Net.HttpListener();
             server.Prefixes.Add("http://localhost:" + port + "/");
@@ -202,6 +202,7 @@ namespace DownloaderTests
                     try
                     {
                         System.Net.HttpListenerResponse response = server.GetContext().Response;
+                        Thread.Sleep(delay);
                         byte[] body = Encoding.UTF8.GetBytes(reply);
                         response.OutputStream.Write(body, 0, body.Length);
                         response.Close();

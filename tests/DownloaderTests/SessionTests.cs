@@ -186,16 +186,37 @@ namespace DownloaderTests
         }
 
         [Fact]
-        public void AFailedFetchRemovesThatPassesDrivers()
+        public void AFailedFetchRemovesThatPassesDriversAndAFailedSyncHoldsUpNoSession()
         {
             using (Sandbox box = new Sandbox())
             {
                 box.Flag("fetchUrl", "http://localhost:8037/fetch.php");
-                box.Join(123, "", Car(1, 456, "Bob Roe", "mx5"));
+                box.Flag("fetchUserUrl", "http://localhost:8037/fetch_user.php");
                 box.Start();
+                box.WaitListening();
+                Call("?cmd=updateuserfiles");
+                box.Join(123, "", Car(1, 456, "Bob Roe", "mx5"));
                 box.WaitOutput("Removing driver Bob Roe", 60);
                 Assert.Contains("Server timeout...", box.Get("tbOutput.Text"));
                 Assert.Equal("0", box.Get("drivers.Count"));
+            }
+        }
+
+        [Fact]
+        public void LeavingWhileAPaintDownloadsLetsTheNextSessionStart()
+        {
+            using (Sandbox box = new Sandbox())
+            using (Answer(8036, "<Response><Car><type>car</type><userid>456</userid><teamid>0</teamid><ext></ext><carid>1</carid><directory>mx5</directory><filesize>100</filesize><file>http://localhost:8038/car.tga</file></Car></Response>"))
+            using (Answer(8038, "x", 30000))
+            {
+                box.Flag("fetchUrl", "http://localhost:8036/fetch.php");
+                box.Join(123, "", Car(1, 456, "Bob Roe", "mx5"));
+                box.Start();
+                box.WaitOutput("list=456=mx5", 60);
+                File.Delete(box.Session);
+                box.WaitOutput("Left session.");
+                box.Join(123, "", Car(1, 456, "Bob Roe", "mx5"));
+                box.WaitGet("drivers.Count", "1", 20);
             }
         }
     }

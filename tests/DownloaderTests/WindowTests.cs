@@ -223,7 +223,7 @@ namespace DownloaderTests
             {
                 box.Start();
                 box.WaitListening();
-                try { Call("x"); } catch (System.Exception) { }
+                box.Do("throw x");
                 box.WaitExit();
                 Assert.Contains("ArgumentOutOfRangeException", File.ReadAllText(Path.Combine(box.AppData, "error.txt")));
             }
