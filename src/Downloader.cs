@@ -471,7 +471,6 @@ namespace BrideNix
         {
             try
             {
-                Process thisProc = Process.GetCurrentProcess();
                 foreach (Process prog in Process.GetProcesses())
                 {
                     if (prog.ProcessName.Contains("iRacingUI"))
@@ -515,7 +514,6 @@ namespace BrideNix
                 ServicePointManager.Expect100Continue = true;
                 // ServicePointManager.SecurityProtocol is process-wide, so this also applies to
                 // later requests on other threads.
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 using (WebClient webClient = new WebClient())
                 {
@@ -707,7 +705,6 @@ namespace BrideNix
             try
             {
                 ServicePointManager.Expect100Continue = true;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 using (WebClient webClient = new WebClient())
                 using (webClient.OpenRead(connectionUrl))
@@ -2318,7 +2315,6 @@ namespace BrideNix
                 {
                     ServicePointManager.Expect100Continue = true;
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                     using (WebClient webClient = new WebClient())
                     {
                         response = webClient.DownloadString(fetchCollectionUrl + "?id=" + rosterID + "&maxcars=" + maxCars.ToString());
@@ -2332,7 +2328,6 @@ namespace BrideNix
                 if (passed)
                 {
                     IEnumerable<XElement> elements = XDocument.Parse(response).Descendants("Car");
-                    elements = XDocument.Parse(response).Descendants("Car");
                     if (elements.Count() > 0)
                     {
                         showOutput(response);
@@ -2591,7 +2586,6 @@ namespace BrideNix
             {
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 downloading = true;
                 Parallel.ForEach(itemsToDownload, options, paint =>
                 {
@@ -2678,7 +2672,6 @@ namespace BrideNix
                     {
                         currentID = _paint.Id;
                         ServicePointManager.Expect100Continue = true;
-                        ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                         using (var client = new WebClient())
                         {
