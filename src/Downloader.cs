@@ -1247,9 +1247,8 @@ namespace BrideNix
         /// <summary>
         /// Handles one local HTTP call from the paint builder page and always writes a JSON reply.
         /// </summary>
-        public void processRequest(object listenerContext)
+        public void processRequest(HttpListenerContext context)
         {
-            var context = (HttpListenerContext)listenerContext;
             // Path.GetFileName keeps only what follows the last '/'. For a request like
             // "/?cmd=...", only the query text remains.
             String filename = Path.GetFileName(context.Request.RawUrl);
@@ -3033,7 +3032,7 @@ namespace BrideNix
         {
             // Example: totalSize 10,000,000, totalDownloaded 4,000,000 and 1,000,000 bytes of the
             // current file give 50%. The shown value never goes above 100.
-            double bytes_in = double.Parse(e.BytesReceived.ToString());
+            double bytes_in = e.BytesReceived;
             double percentage = ((bytes_in + totalDownloaded) / totalSize) * 100;
             if (percentage > 100)
             {
