@@ -1262,7 +1262,7 @@ namespace BrideNix
             
             // The "iracing" field of the reply tells the page whether a session, or the sim UI, is
             // running at the time of the request.
-            bool isSessionInfoRequest = iRacingRunning;
+            bool iRacingActive = iRacingRunning;
             // Commands run only for the listed web origins. Any other Origin header gets an error
             // reply, and no file or network work is done.
             if (originsAllowed.Contains(origin))
@@ -1278,7 +1278,7 @@ namespace BrideNix
                     {
                         // A running sim UI counts as in-session. It appears as such in the reply
                         // and lets updatescheme go ahead without a joined session.
-                        isSessionInfoRequest = true;
+                        iRacingActive = true;
                     }
                     if (filename.Contains("cmd=updatescheme"))
                     {
@@ -1419,31 +1419,31 @@ namespace BrideNix
                                     // up by hand. The first part must be a plain field with no
                                     // Content-Type header, and its value is the main image as a
                                     // data URL.
-                                    string json2_string = new StreamReader(context.Request.InputStream).ReadToEnd();
+                                    string body = new StreamReader(context.Request.InputStream).ReadToEnd();
                                     // This is the boundary line. IndexOf("\n") - 1 drops the "\r"
                                     // of its CRLF ending.
-                                    var line1 = json2_string.Substring(0, json2_string.IndexOf("\n") - 1);
-                                    json2_string = json2_string.Substring(json2_string.IndexOf("\n") + 1);
+                                    var boundaryLine = body.Substring(0, body.IndexOf("\n") - 1);
+                                    body = body.Substring(body.IndexOf("\n") + 1);
                                     // Jumps past name=" in the Content-Disposition header. 6 is
                                     // the length of name=".
-                                    json2_string = json2_string.Substring(json2_string.IndexOf("name=\"") + 6);
-                                    var b64_name = json2_string.Substring(0, json2_string.IndexOf("\""));
+                                    body = body.Substring(body.IndexOf("name=\"") + 6);
+                                    var fieldName = body.Substring(0, body.IndexOf("\""));
                                     // +3 steps over the "\n" that ends the header line and the
                                     // "\r\n" of the blank line after it. The cursor lands on the
                                     // first byte of the value. Example: name="x"\r\n\r\ndata:...
                                     // leaves the cursor on "d".
-                                    json2_string = json2_string.Substring(json2_string.IndexOf("\n")+3);
+                                    body = body.Substring(body.IndexOf("\n")+3);
                                     // This is the value's length without its closing "\r". Both
                                     // data-URL parts depend on CRLF line endings.
-                                    int li = json2_string.IndexOf("\n") - 1;
-                                    PaintScheme _item2 = new PaintScheme();
+                                    int li = body.IndexOf("\n") - 1;
+                                    PaintScheme _car = new PaintScheme();
                                     try
                                     {          
                                         // The value looks like "data:image/png;base64,<payload>".
                                         // Only the text after the first comma is base64-decoded,
                                         // so the declared image type plays no part.
-                                        var x = Convert.FromBase64String(Regex.Match(json2_string.Substring(0, li), @"data:image/(?<type>.+?),(?<data>.+)").Groups["data"].Value);
-                                        File.WriteAllBytes(temp_path + "pb.png", x);
+                                        var png = Convert.FromBase64String(Regex.Match(body.Substring(0, li), @"data:image/(?<type>.+?),(?<data>.+)").Groups["data"].Value);
+                                        File.WriteAllBytes(temp_path + "pb.png", png);
 
                                         TGA tga;
                                         // The Bitmap copy and the Clone to Format32bppArgb give
@@ -1472,20 +1472,20 @@ namespace BrideNix
 
                                         File.Delete(temp_path + "pb.png");
 
-                                        _item2.Downloaded = true;
-                                        _item2.FileLocation = iracingPath + userCarDir + "\\" + path;
-                                        _item2.CarDirectory = userCarDir;
-                                        _item2.Id = cid;
-                                        _item2.iRacingID = userID.ToString();
-                                        _item2.caridx = userCarIdx;
-                                        _item2.Builder = true;
-                                        _item2.FileType = "car";
+                                        _car.Downloaded = true;
+                                        _car.FileLocation = iracingPath + userCarDir + "\\" + path;
+                                        _car.CarDirectory = userCarDir;
+                                        _car.Id = cid;
+                                        _car.iRacingID = userID.ToString();
+                                        _car.caridx = userCarIdx;
+                                        _car.Builder = true;
+                                        _car.FileType = "car";
                                         if (num)
                                         {
-                                            _item2.FileType = "car_num";
+                                            _car.FileType = "car_num";
                                         }
-                                        _item2.Downloaded = true;
-                                        lock (schemes) schemes.Add(_item2);
+                                        _car.Downloaded = true;
+                                        lock (schemes) schemes.Add(_car);
                                     }
                                     catch (Exception e)
                                     {
@@ -1493,23 +1493,23 @@ namespace BrideNix
                                     }
                                     // Drops the first value, which has been consumed, so the spec
                                     // search starts after it.
-                                    json2_string = json2_string.Substring(li);
-                                    li = json2_string.IndexOf("spec_file");
+                                    body = body.Substring(li);
+                                    li = body.IndexOf("spec_file");
                                     
                                     if (li >= 0) {
                                         // 14 is the length of spec_file" (10 characters) plus the
                                         // "\r\n\r\n" (4) between that part's header and its value.
-                                        json2_string = json2_string.Substring(li+14);
-                                        li = json2_string.IndexOf("\n") - 1;
+                                        body = body.Substring(li+14);
+                                        li = body.IndexOf("\n") - 1;
                                         // Cuts the string down to the spec value. The Substring(0,
                                         // li) inside the Regex call below then covers the whole
                                         // remaining string.
-                                        json2_string = json2_string.Substring(0,li);
+                                        body = body.Substring(0,li);
                                         path = "car_spec_" + userID.ToString() + car_num + ".tga";
                                         try
                                         {
-                                            var x2 = Convert.FromBase64String(Regex.Match(json2_string.Substring(0, li), @"data:image/(?<type>.+?),(?<data>.+)").Groups["data"].Value);
-                                            File.WriteAllBytes(temp_path + "spec.png", x2);
+                                            var specPng = Convert.FromBase64String(Regex.Match(body.Substring(0, li), @"data:image/(?<type>.+?),(?<data>.+)").Groups["data"].Value);
+                                            File.WriteAllBytes(temp_path + "spec.png", specPng);
 
                                             TGA tga;
                                             using (Bitmap originalImage = new Bitmap(Path.GetFullPath(temp_path + "spec.png")))
@@ -1541,17 +1541,17 @@ namespace BrideNix
                                             _spec.FileType = "car_spec";
                                             _spec.Downloaded = true;
                                             lock (schemes) schemes.Add(_spec);
-                                            PaintScheme _spec2 = new PaintScheme();
-                                            _item2.Downloaded = true;
-                                            _spec2.FileLocation = iracingPath + userCarDir + "\\car_spec_" + userID.ToString() + car_num + ".mip";
-                                            _spec2.CarDirectory = userCarDir;
-                                            _spec2.Id = cid;
-                                            _spec2.iRacingID = userID.ToString();
-                                            _spec2.caridx = userCarIdx;
-                                            _spec2.Builder = true;
-                                            _spec2.FileType = "car_spec";
-                                            _spec2.Downloaded = true;
-                                            lock (schemes) schemes.Add(_spec2);
+                                            PaintScheme _specMip = new PaintScheme();
+                                            _specMip.Downloaded = true;
+                                            _specMip.FileLocation = iracingPath + userCarDir + "\\car_spec_" + userID.ToString() + car_num + ".mip";
+                                            _specMip.CarDirectory = userCarDir;
+                                            _specMip.Id = cid;
+                                            _specMip.iRacingID = userID.ToString();
+                                            _specMip.caridx = userCarIdx;
+                                            _specMip.Builder = true;
+                                            _specMip.FileType = "car_spec";
+                                            _specMip.Downloaded = true;
+                                            lock (schemes) schemes.Add(_specMip);
                                         }
                                         catch (Exception e)
                                         {
@@ -1566,8 +1566,8 @@ namespace BrideNix
                                     // Broadcast mode 1 reloads the textures of one car, chosen by
                                     // the car index in the second argument. Here that is the
                                     // user's own car.
-                                    sdk.BroadcastMessage(BroadcastMessageTypes.ReloadTextures, 1, _item2.caridx);
-                                    showOutput("Refreshed: " + _item2.iRacingID + "'s (" + _item2.caridx + ") files");
+                                    sdk.BroadcastMessage(BroadcastMessageTypes.ReloadTextures, 1, _car.caridx);
+                                    showOutput("Refreshed: " + _car.iRacingID + "'s (" + _car.caridx + ") files");
                                 }
                             }
                         }
@@ -1586,7 +1586,7 @@ namespace BrideNix
                 
                 // The reply JSON is built by concatenation and encoded as ASCII. The cmd text is
                 // echoed back as received.
-                responseString = "{\"status\":\"" + status + "\",\"msg\":\"" + statmsg + "\",\"cmd\":\"" + filename + "\",\"iracing\":\"" + isSessionInfoRequest + "\",\"ui\":\"" + iRacingUIRunning + "\"}";
+                responseString = "{\"status\":\"" + status + "\",\"msg\":\"" + statmsg + "\",\"cmd\":\"" + filename + "\",\"iracing\":\"" + iRacingActive + "\",\"ui\":\"" + iRacingUIRunning + "\"}";
                
             }
             else
@@ -2641,8 +2641,8 @@ namespace BrideNix
         {
             try {
                 
-                var paintz = schemes.FindAll(s => s.Downloaded == false);
-                if (paintz.Count == 0)
+                var itemsToDownload = schemes.FindAll(s => s.Downloaded == false);
+                if (itemsToDownload.Count == 0)
                 {
                     showOutput("No Files To Download");
                     try
@@ -2665,7 +2665,7 @@ namespace BrideNix
                         refreshSchemeGrid();
                     }
                 }
-                foreach (PaintScheme _paint in paintz)
+                foreach (PaintScheme _paint in itemsToDownload)
                 {
                     try
                     {
