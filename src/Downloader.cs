@@ -980,7 +980,7 @@ namespace BrideNix
                 {
                     // The " min" argument makes the constructor start minimizeTimer, so an
                     // autostarted copy hides itself to the tray.
-                    autoStart.SetValue("BrideNix", Application.ExecutablePath.ToString() + " min");
+                    autoStart.SetValue("BrideNix", Application.ExecutablePath + " min");
                 }
                 else
                 {
