@@ -1047,29 +1047,29 @@ namespace BrideNix
             // Adds options that older config files lack, so the next load finds them.
             if (!found)
             {
-                XElement name0 = new XElement("configname");
-                XText text10 = new XText("User ID");
-                name0.Add(text10);
-                XElement value0 = new XElement("configvalue");
-                XText text20 = new XText("0");
-                value0.Add(text20);
-                XElement option0 = new XElement("Option");
-                option0.Add(name0);
-                option0.Add(value0);
-                settings.Add(option0);
+                XElement userIdName = new XElement("configname");
+                XText userIdText = new XText("User ID");
+                userIdName.Add(userIdText);
+                XElement userIdValue = new XElement("configvalue");
+                XText userIdValueText = new XText("0");
+                userIdValue.Add(userIdValueText);
+                XElement userIdOption = new XElement("Option");
+                userIdOption.Add(userIdName);
+                userIdOption.Add(userIdValue);
+                settings.Add(userIdOption);
             }
             if (!option_syncuser_found)
             {
-                XElement name = new XElement("configname");
-                XText text1 = new XText("Keep my paints synced from website");
-                name.Add(text1);
-                XElement value = new XElement("configvalue");
-                XText text2 = new XText("false");
-                value.Add(text2);
-                XElement option = new XElement("Option");
-                option.Add(name);
-                option.Add(value);
-                settings.Add(option);
+                XElement syncName = new XElement("configname");
+                XText syncText = new XText("Keep my paints synced from website");
+                syncName.Add(syncText);
+                XElement syncValue = new XElement("configvalue");
+                XText syncValueText = new XText("false");
+                syncValue.Add(syncValueText);
+                XElement syncOption = new XElement("Option");
+                syncOption.Add(syncName);
+                syncOption.Add(syncValue);
+                settings.Add(syncOption);
                 option_syncuser_found = true;
             }
             config.Save(appdata + "config.xml");
